@@ -1,0 +1,9 @@
+namespace RemotelyOS.Basic.Enums
+{
+    public enum Agent
+    {
+        Client = 0,
+
+        Slave
+    }
+}

@@ -1,0 +1,9 @@
+namespace RemotelyOS.Basic.Enums
+{
+    public enum Origin
+    {
+        Command = 0,
+
+        Data
+    }
+}

@@ -1,0 +1,34 @@
+using System.Text;
+using System.Text.Json.Nodes;
+
+namespace RemotelyOS7.Core
+{
+    /// <summary>
+    /// 头部信息解析器
+    /// </summary>
+    public class HeaderParser
+    {
+        /// <summary>
+        /// 尝试解析头部
+        /// </summary>
+        /// <param name="packet"></param>
+        /// <param name="header"></param>
+        /// <returns></returns>
+        public static bool TryParse(IDataPacket packet, out Header header)
+        {
+            header = new Header();
+            var json = JsonNode.Parse(Encoding.UTF8.GetString(packet.Buffer))?.AsObject();
+            if (json != null)
+            {
+                foreach (var item in json)
+                {
+                    header[item.Key] = item.Value?.ToString();
+                }
+
+                return true;
+            }
+
+            return false;
+        }
+    }
+}

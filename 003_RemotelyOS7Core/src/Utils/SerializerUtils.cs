@@ -1,0 +1,42 @@
+using MessagePack;
+using MessagePack.Resolvers;
+
+namespace RemotelyOS7.Core.Utils
+{
+    /// <summary>
+    ///     魔术包序列化工具
+    /// </summary>
+    public class SerializerUtils
+    {
+        public static readonly MessagePackSerializerOptions Options =TypelessContractlessStandardResolver.Options;
+
+        /// <summary>
+        ///     序列化流
+        /// </summary>
+        /// <param name="obj"></param>
+        /// <returns></returns>
+        public static byte[] Serialize<T>(T obj)
+        {
+            return MessagePackSerializer.Serialize(obj,Options);
+        }
+
+        /// <summary>
+        ///     根据类型反序列化
+        /// </summary>
+        /// <returns></returns>
+        public static T DeserializeA<T>(byte[] data)
+        {
+            return MessagePackSerializer.Deserialize<T>(data,Options);
+        }
+        
+        /// <summary>
+        ///     根据类型反序列化
+        /// </summary>
+        /// <param name="data"></param>
+        /// <returns></returns>
+        public static T Deserialize<T>(byte[] data)where T:new()
+        {
+            return MessagePackSerializer.Deserialize<T>(data,Options);
+        }
+    }
+}
