@@ -18,6 +18,16 @@ namespace RemotelyOS7.Core
         /// <summary>
         /// 超时+阻塞
         /// </summary>
-        QoS2
+        QoS2,
+
+        /// <summary>
+        /// 至少一次：超时重发
+        /// </summary>
+        LeastOnce = QoS1,
+
+        /// <summary>
+        /// 接收
+        /// </summary>
+        Receive = 3
     }
 }

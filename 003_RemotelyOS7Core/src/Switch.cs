@@ -36,6 +36,11 @@ namespace RemotelyOS7.Core
         /// <summary>
         /// 服务端拒绝
         /// </summary>
-        ServRejected = 128
+        ServRejected = 128,
+
+        /// <summary>
+        /// 默认
+        /// </summary>
+        Default = None
     }
 }

@@ -6,7 +6,7 @@ namespace RemotelyOS7.Core.Utils
     /// <summary>
     ///     魔术包序列化工具
     /// </summary>
-    public class SerializerUtils
+    public static class SerializerUtils
     {
         public static readonly MessagePackSerializerOptions Options =TypelessContractlessStandardResolver.Options;
 
@@ -15,7 +15,7 @@ namespace RemotelyOS7.Core.Utils
         /// </summary>
         /// <param name="obj"></param>
         /// <returns></returns>
-        public static byte[] Serialize<T>(T obj)
+        public static byte[] Serialize<T>(this T obj)
         {
             return MessagePackSerializer.Serialize(obj,Options);
         }
@@ -34,7 +34,7 @@ namespace RemotelyOS7.Core.Utils
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        public static T Deserialize<T>(byte[] data)where T:new()
+        public static T Deserialize<T>(this byte[] data)where T:new()
         {
             return MessagePackSerializer.Deserialize<T>(data,Options);
         }
