@@ -49,10 +49,7 @@ namespace RemotelyOS7.Core
                 }
                 id = response.Id;
                 var packetConnection = new PacketReaderConnection(connection, id, this, options);
-                controller.Connection = packetConnection;
-                controller.Store = new Store();
-                controller.AllSessions = AllSessions;
-                AllSessions[id] = new SessionContext(controller, packetConnection, controller.Store);
+                AllSessions.Join(controller, packetConnection);
                 await controller.OnStart();
                 _ = packetConnection.RunAsync();
                 return packetConnection;
@@ -72,13 +69,9 @@ namespace RemotelyOS7.Core
                 : Task.CompletedTask;
         }
 
-        async Task IDataHandler.OnDisconnected(IPacketReaderConnection connection)
+        Task IDataHandler.OnDisconnected(IPacketReaderConnection connection)
         {
-            await connection.StopAsync();
-            if (AllSessions.TryRemove(connection.ConnectionId, out var session))
-            {
-                await session.Controller.OnStop();
-            }
+            return AllSessions.Leave(connection);
         }
     }
 }

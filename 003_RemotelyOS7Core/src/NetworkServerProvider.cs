@@ -72,10 +72,7 @@ namespace RemotelyOS7.Core
                 {
                     if (controller != null)
                     {
-                        controller.Connection = packetConnection;
-                        controller.Store = new Store();
-                        controller.AllSessions = AllSessions;
-                        AllSessions[id] = new SessionContext(controller, packetConnection, controller.Store);
+                        AllSessions.Join(controller, packetConnection);
                         try
                         {
                             await controller.OnStart();
@@ -132,11 +129,7 @@ namespace RemotelyOS7.Core
 
         async Task IDataHandler.OnDisconnected(IPacketReaderConnection connection)
         {
-            await connection.StopAsync();
-            if (AllSessions.TryRemove(connection.ConnectionId, out var session))
-            {
-                await session.Controller.OnStop();
-            }
+            await AllSessions.Leave(connection);
             OnDisconnectedConnection?.Invoke(this, connection);
         }
     }

@@ -21,10 +21,11 @@ namespace RemotelyOS.Tests
             CommandAnalyzer.CommandParse<Cmd>(reader.Buffer, out var command, out var body);
             Received.Enqueue((command, body));
             await Task.Delay(Delay);
+            var pair = command == Cmd.Sum ? body.Deserialize<Pair>() : default;
             return command switch
             {
                 Cmd.Upper => Response.Ok(Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(body).ToUpperInvariant())),
-                Cmd.Sum => Response.Ok(new Pair { A = body.Deserialize<Pair>().A + body.Deserialize<Pair>().B }),
+                Cmd.Sum => Response.Ok(new Pair { A = pair.A + pair.B }),
                 _ => null,
             };
         }
