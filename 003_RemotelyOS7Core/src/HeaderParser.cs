@@ -1,3 +1,4 @@
+using System;
 using System.Text;
 using System.Text.Json.Nodes;
 
@@ -17,7 +18,16 @@ namespace RemotelyOS7.Core
         public static bool TryParse(IDataPacket packet, out Header header)
         {
             header = new Header();
-            var json = JsonNode.Parse(Encoding.UTF8.GetString(packet.Buffer))?.AsObject();
+            JsonObject? json;
+            try
+            {
+                json = JsonNode.Parse(Encoding.UTF8.GetString(packet.Buffer))?.AsObject();
+            }
+            catch (Exception)
+            {
+                // 不是JSON对象
+                return false;
+            }
             if (json != null)
             {
                 foreach (var item in json)

@@ -76,7 +76,10 @@ namespace RemotelyOS7.Core
                     {
                         if (taskContextUtils.IsWaiting(packet.MessageId) && options.PacketReadOnlyHead)
                         {
-                            await packet.WaitReadToEndAsync(token);
+                            if (!await packet.WaitReadToEndAsync(token))
+                            {
+                                continue;
+                            }
                         }
                         if (!taskContextUtils.SetForSignal(packet.MessageId, packet))
                         {
@@ -96,6 +99,7 @@ namespace RemotelyOS7.Core
                 }
             }
             this.IsConnected = false;
+            taskContextUtils.ReleaseSignal<IPacketReader>();
             await dataHandler.OnDisconnected(this);
         }
         /// <summary>
@@ -144,8 +148,11 @@ namespace RemotelyOS7.Core
             var redi = messageId;
             // 创建一个链接数据的请求
             var task = taskContextUtils.WaitForSignal<IPacketReader>(redi, timeout);
-            // 发送链接
-            await SendAsync(redi, data, target, switchs, qoS);
+            // 发送链接，发送失败时不再等待响应
+            if (await SendAsync(redi, data, target, switchs, qoS) <= 0)
+            {
+                taskContextUtils.SetForSignal<IPacketReader?>(redi, null);
+            }
             return await task;
         }
         /// <summary>

@@ -43,6 +43,11 @@ namespace RemotelyOS7.Core
                 _ = Task.Run(async () =>
                 {
                     var reply = await target.NetworkConnection.RequestDataAsync(packet.MessageId, packet.Buffer, header.Target, header.Switchs, header.QoS);
+                    if (reply == null)
+                    {
+                        await Connection.SendAsync(packet.MessageId, Array.Empty<byte>(), 0, Switch.ServRejected, header.QoS);
+                        return;
+                    }
                     var replyHeader = reply.Header.ToHeader<NormHeader>();
                     await Connection.SendAsync(packet.MessageId, reply.Buffer, 0, replyHeader.Switchs, replyHeader.QoS);
                 });

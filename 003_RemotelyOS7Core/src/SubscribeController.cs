@@ -40,8 +40,8 @@ namespace RemotelyOS7.Core
         {
             var sessionCollection = ((IController)this).AllSessions;
             
-            if(Interlocked.CompareExchange(ref _bindStatus, BIND, UNBIND) == UNBIND&&
-               publish != null)
+            if(publish != null &&
+               Interlocked.CompareExchange(ref _bindStatus, BIND, UNBIND) == UNBIND)
             {
                 if (sessionCollection.TryGetValue(publish.ConnectionId,out var target))
                 {
@@ -56,7 +56,7 @@ namespace RemotelyOS7.Core
                         return true;
                     }
                 }
-                
+                Interlocked.Exchange(ref _bindStatus, UNBIND);
             }
 
             return false;
@@ -113,6 +113,8 @@ namespace RemotelyOS7.Core
                     await dataPacket.WaitReadToEndAsync(_doWorkTokenSource.Token);
                 }
             }
+            // 未绑定时也读完信息包，读取流才不会错位；已读完时立即返回
+            await dataPacket.WaitReadToEndAsync(_doWorkTokenSource.Token);
         }
 
         /// <summary>

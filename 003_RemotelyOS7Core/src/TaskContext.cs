@@ -53,8 +53,8 @@ namespace RemotelyOS7.Core
         {
             if (Interlocked.CompareExchange(ref _ok, 1, 0) == 0)
             {
-                IsCompleted = isCompleted;
                 _completedResult = parameter;
+                IsCompleted = isCompleted;
 
                 _timeoutTimer?.Stop();
 
@@ -62,14 +62,12 @@ namespace RemotelyOS7.Core
                 {
                     _asyncWaiterQueue.TryRemove(_id, out _);
                 }
+                // 结果已写好：之后登记的后续由 OnCompleted 调用
+                Interlocked.Exchange(ref _ok, 2);
 
                 Task.Run(() =>
                 {
-                    if (_continuationAction != null)
-                    {
-                        _continuationAction();
-                        _continuationAction = null;
-                    }
+                    Interlocked.Exchange(ref _continuationAction, null)?.Invoke();
                 });
             }
         }
@@ -77,7 +75,11 @@ namespace RemotelyOS7.Core
         /// <param name="continuation"></param>
         public void OnCompleted(Action continuation)
         {
-            _continuationAction = continuation;
+            Interlocked.Exchange(ref _continuationAction, continuation);
+            if (Volatile.Read(ref _ok) == 2 && Interlocked.Exchange(ref _continuationAction, null) is { } action)
+            {
+                Task.Run(action);
+            }
         }
 
         /// <returns></returns>

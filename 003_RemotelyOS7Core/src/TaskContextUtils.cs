@@ -13,20 +13,19 @@ namespace RemotelyOS7.Core
         private ConcurrentDictionary<int, object> m_asyncWaiterQueue = new ConcurrentDictionary<int, object>();
 
         /// <summary>
-        /// 释放所有等待的线程
+        /// 释放所有结果类型为 T 的等待线程，其他类型的继续等待
         /// </summary>
         public void ReleaseSignal<T>()
         {
-            foreach (var task in m_asyncWaiterQueue.Values.ToArray())
+            foreach (var task in m_asyncWaiterQueue.ToArray())
             {
                 // 通知这个 task 可以返回结果了
-                if (task is TaskContext<T> taskContext)
+                if (task.Value is TaskContext<T> taskContext)
                 {
                     taskContext.Set(default);
+                    m_asyncWaiterQueue.TryRemove(task.Key, out _);
                 }
             }
-
-            m_asyncWaiterQueue.Clear();
         }
 
         /// <summary>

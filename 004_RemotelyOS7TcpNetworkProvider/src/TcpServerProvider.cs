@@ -34,9 +34,16 @@ namespace RemotelyOS7.TcpNetworkProvider
                 while (!tokenSource.IsCancellationRequested)
                 {
                     TcpClient socket = await tcpListener.AcceptTcpClientAsync();
-                    socket.NoDelay = true;
-                    socket.Client.SetKeepAlive(1, 5000, 5000);
-                    OnAcceptHandle(new TcpClientConnection(socket));
+                    try
+                    {
+                        socket.NoDelay = true;
+                        socket.Client.SetKeepAlive(1, 5000, 5000);
+                        OnAcceptHandle(new TcpClientConnection(socket));
+                    }
+                    catch (Exception)
+                    {
+                        socket.Close();
+                    }
                 }
 
             }, TaskCreationOptions.LongRunning);

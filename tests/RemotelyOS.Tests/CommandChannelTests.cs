@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
@@ -78,6 +79,46 @@ namespace RemotelyOS.Tests
             Assert.True(rejectedAfter < 2000, $"rejected after {rejectedAfter} ms");
             Assert.False(hanging.IsCompleted);
             Assert.Null(await hanging);
+        }
+
+        [Fact]
+        public async Task RequestsEndWhenTheirConnectionIsGone()
+        {
+            using var host = new TestHost();
+            var app = new ClientCommandController { Handler = async (_, _) => { await Task.Delay(-1); return null; } };
+            var connection = await host.Builder.CreateCommandChannel(app);
+            var server = (UpperServerController)host.Server.AllSessions[connection.ConnectionId].Controller;
+            var stopped = await host.Builder.CreateCommandChannel(new ClientCommandController());
+            await stopped.StopAsync();
+
+            var unanswered = server.RequestAsync(Cmd.Hang, Array.Empty<byte>());
+            await Task.Delay(200);
+            await connection.StopAsync();
+            var unsent = stopped.RequestAsync(Encoding.UTF8.GetBytes("x"), 0);
+
+            Assert.Same(unanswered, await Task.WhenAny(unanswered, Task.Delay(5000)));
+            Assert.Null(await unanswered);
+            Assert.Same(unsent, await Task.WhenAny(unsent, Task.Delay(5000)));
+            Assert.Null(await unsent);
+        }
+
+        [Fact]
+        public async Task WaitersEndWhenTimedOutBeforeAwaitedOrReleasedByType()
+        {
+            var late = new TaskContext<string>(new ConcurrentDictionary<int, object>(), 1, 1);
+            await Task.Delay(100);
+            var timedOut = Task.Run(async () => await late);
+            var utils = new TaskContextUtils();
+            var text = utils.WaitForSignal<string>(1);
+            var number = utils.WaitForSignal<int>(2);
+
+            utils.ReleaseSignal<string>();
+
+            Assert.Same(timedOut, await Task.WhenAny(timedOut, Task.Delay(5000)));
+            Assert.Null(await timedOut);
+            Assert.Null(await text);
+            Assert.True(utils.SetForSignal(2, 7));
+            Assert.Equal(7, await number);
         }
 
         [Theory]

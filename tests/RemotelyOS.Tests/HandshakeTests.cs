@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text;
 using System.Threading.Tasks;
 using RemotelyOS7.Core;
 using Xunit;
@@ -52,6 +53,13 @@ namespace RemotelyOS.Tests
             Assert.Equal(connection.ConnectionId, disconnected?.ConnectionId);
             Assert.True(server.Ended);
             Assert.False(host.Server.AllSessions.ContainsKey(connection.ConnectionId));
+        }
+
+        [Fact]
+        public void HeaderParserRefusesWhatIsNoJsonObject()
+        {
+            Assert.False(HeaderParser.TryParse(new DataPacket(1, null, Encoding.UTF8.GetBytes("not json")), out _));
+            Assert.False(HeaderParser.TryParse(new DataPacket(1, null, Encoding.UTF8.GetBytes("[1]")), out _));
         }
 
         [Fact]

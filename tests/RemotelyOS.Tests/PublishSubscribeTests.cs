@@ -114,6 +114,24 @@ namespace RemotelyOS.Tests
         }
 
         [Fact]
+        public async Task AFailedBindLeavesTheSubscriberFreeToBind()
+        {
+            using var host = new TestHost();
+            var publisher = new TestPublisher();
+            var command = host.Track(await host.Builder.CreateCommandChannel(new ClientCommandController()));
+            host.Track(await host.Builder.CreatePublishbeChannel(publisher));
+            var connection = host.Track(await host.Builder.CreateSubscribeChannel(new TestSubscriber(), publisher.Pulish_Id));
+            host.Server.AllSessions.TryGetValue(connection.ConnectionId, out var session);
+            var subscribe = (SubscribeController)session.Controller;
+
+            Assert.True(subscribe.UnBindPulisherConnection());
+            Assert.False(subscribe.BindConnection(null));
+            Assert.False(subscribe.BindConnection(host.Server.AllSessions[command.ConnectionId].NetworkConnection));
+            Assert.False(subscribe.IsBind);
+            Assert.True(subscribe.BindConnection(host.Server.AllSessions[publisher.Pulish_Id].NetworkConnection));
+        }
+
+        [Fact]
         public async Task FullQueuesHoldTheSenderAndLoseNothing()
         {
             using var host = new TestHost();

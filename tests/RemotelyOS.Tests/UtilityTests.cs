@@ -1,9 +1,12 @@
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using MessagePack;
+using MessagePack.Resolvers;
 using RemotelyOS.Basic.Utils;
 using RemotelyOS.Shared;
 using RemotelyOS7.Core;
+using RemotelyOS7.Core.Utils;
 using Xunit;
 
 namespace RemotelyOS.Tests
@@ -15,6 +18,11 @@ namespace RemotelyOS.Tests
         Plain,
     }
 
+    public class Holder
+    {
+        public object Value { get; set; }
+    }
+
     public class UtilityTests
     {
         [Fact]
@@ -23,6 +31,15 @@ namespace RemotelyOS.Tests
             var data = Enumerable.Range(0, 10_000).Select(i => (byte)(i % 13)).ToArray();
 
             Assert.Equal(data, CompressTool.Decompress(CompressTool.Compress(data)));
+            Assert.Null(CompressTool.Decompress(new byte[] { 1, 2, 3, 4, 5 }));
+        }
+
+        [Fact]
+        public void DeserializeBuildsNoTypeThatTheDataNames()
+        {
+            var named = MessagePackSerializer.Serialize(new Holder { Value = new Pair { A = 1 } }, TypelessContractlessStandardResolver.Options);
+
+            Assert.Throws<MessagePackSerializationException>(() => named.Deserialize<Holder>());
         }
 
         [Fact]

@@ -89,6 +89,7 @@ namespace RemotelyOS.Basic.Utils
             }
             catch
             {
+                array = null;
             }
             return array;
         }

@@ -8,7 +8,8 @@ namespace RemotelyOS7.Core.Utils
     /// </summary>
     public static class SerializerUtils
     {
-        public static readonly MessagePackSerializerOptions Options =TypelessContractlessStandardResolver.Options;
+        public static readonly MessagePackSerializerOptions Options =MessagePackSerializerOptions.Standard.WithResolver(
+            CompositeResolver.Create(NativeDateTimeResolver.Instance, ContractlessStandardResolverAllowPrivate.Instance));
 
         /// <summary>
         ///     序列化流
