@@ -17,13 +17,13 @@ namespace RemotelyOS7.Core
         /// </summary>
         public void ReleaseSignal<T>()
         {
-            foreach (var task in m_asyncWaiterQueue.ToArray())
+            // Set 会把等待者移出队列
+            foreach (var task in m_asyncWaiterQueue.Values.ToArray())
             {
                 // 通知这个 task 可以返回结果了
-                if (task.Value is TaskContext<T> taskContext)
+                if (task is TaskContext<T> taskContext)
                 {
                     taskContext.Set(default);
-                    m_asyncWaiterQueue.TryRemove(task.Key, out _);
                 }
             }
         }
