@@ -21,7 +21,6 @@ namespace RemotelyOS7.Core
                 aesAlg.Mode = CipherMode.ECB;
                 aesAlg.Padding = PaddingMode.PKCS7;
 
-                aesAlg.CreateEncryptor();
                 using (var encryptor = aesAlg.CreateEncryptor())
                 {
                     encryptedBytes = encryptor.TransformFinalBlock(src, offset, len);

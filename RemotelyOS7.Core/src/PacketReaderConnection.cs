@@ -145,13 +145,12 @@ namespace RemotelyOS7.Core
         /// <returns></returns>
         public async Task<IPacketReader?> RequestDataAsync(int messageId, byte[] data, long target, Switch switchs = Switch.None, QoS qoS = QoS.QoS1, int timeout = -1)
         {
-            var redi = messageId;
             // 创建一个链接数据的请求
-            var task = taskContextUtils.WaitForSignal<IPacketReader>(redi, timeout);
+            var task = taskContextUtils.WaitForSignal<IPacketReader>(messageId, timeout);
             // 发送链接，发送失败时不再等待响应
-            if (await SendAsync(redi, data, target, switchs, qoS) <= 0)
+            if (await SendAsync(messageId, data, target, switchs, qoS) <= 0)
             {
-                taskContextUtils.SetForSignal<IPacketReader?>(redi, null);
+                taskContextUtils.SetForSignal<IPacketReader?>(messageId, null);
             }
             return await task;
         }

@@ -26,7 +26,7 @@ namespace RemotelyOS7.TcpNetworkProvider
             {
                 throw new ArgumentNullException("Host is null");
             }
-            tcpListener = new TcpListener(IPAddress.Parse(Options.Host), (int)Options.Port);
+            tcpListener = new TcpListener(IPAddress.Parse(Options.Host), Options.Port);
             tcpListener.Start(Options.Backlog);
 
             Task.Factory.StartNew(async () =>

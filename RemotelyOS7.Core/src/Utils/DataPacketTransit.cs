@@ -14,10 +14,9 @@ namespace RemotelyOS7.Core.Utils
         public static async Task<bool> Transit(IPacketReader dataPacket, IPacketReaderConnection target)
         {
             var res = false;
-            var networkConnection = target;
-            await networkConnection.SendTryLock(async () =>
+            await target.SendTryLock(async () =>
             {
-                var source = networkConnection.Source;
+                var source = target.Source;
 
                 var head = dataPacket.GetPacketHeadData();
                 if (await source.WriteAsync(head, 0, head.Length) <= 0)
