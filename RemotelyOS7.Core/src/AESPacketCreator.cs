@@ -226,10 +226,10 @@ namespace RemotelyOS7.Core
             var n = 0;
             while (n < partLen)
             {
-                var o = await Connection.ReadAsync(block, n, partLen - n);
-                if (o > 0)
+                var len = await Connection.ReadAsync(block, n, partLen - n);
+                if (len > 0)
                 {
-                    n += o;
+                    n += len;
                 }
                 else
                 {

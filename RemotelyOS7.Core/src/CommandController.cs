@@ -47,9 +47,9 @@ namespace RemotelyOS7.Core
                     try
                     {
                         //调用业务处理订阅者
-                        var o = await OnDataHandle(dataPacket.Buffer, dataPacket.Buffer.Length);
+                        var response = await OnDataHandle(dataPacket.Buffer, dataPacket.Buffer.Length);
                         //发送响应
-                        await Connection.SendAsync(dataPacket.MessageId, o.Data, 0, o ? Switch.OK : Switch.No, QoS.QoS1);
+                        await Connection.SendAsync(dataPacket.MessageId, response.Data, 0, response ? Switch.OK : Switch.No, QoS.QoS1);
                     }
                     catch (Exception ex)
                     {

@@ -34,13 +34,13 @@ namespace RemotelyOS7.Core
         /// <returns>返回的crc校验码，2个字节</returns>
         public static ushort CheckDigit(byte[] buffer, int index, int count)
         {
-            long num = 0;
+            long sum = 0;
             for (int i = 0; i < count; i++)
             {
-                num += buffer[index + i];
+                sum += buffer[index + i];
             }
 
-            return (ushort)(num & 0xFFFF);
+            return (ushort)(sum & 0xFFFF);
         }
         /// <summary>
         /// 返回字符串的MD5值，大写

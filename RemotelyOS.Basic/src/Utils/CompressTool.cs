@@ -28,22 +28,22 @@ namespace RemotelyOS.Basic.Utils
         /// <returns>数据压缩结果。</returns>
         public static byte[] Compress(byte[] data, int offset, int lenght)
         {
-            byte[] array = null;
+            byte[] compressed = null;
             try
             {
                 MemoryStream memoryStream = new MemoryStream();
                 GZipStream gzipStream = new GZipStream(memoryStream, CompressionMode.Compress, true);
                 gzipStream.Write(data, offset, lenght);
                 gzipStream.Close();
-                array = new byte[memoryStream.Length];
+                compressed = new byte[memoryStream.Length];
                 memoryStream.Position = 0L;
-                memoryStream.Read(array, 0, array.Length);
+                memoryStream.Read(compressed, 0, compressed.Length);
                 memoryStream.Close();
             }
             catch
             {
             }
-            return array;
+            return compressed;
         }
 
         /// <summary>
@@ -65,33 +65,33 @@ namespace RemotelyOS.Basic.Utils
         /// <returns>数据解压缩结果。</returns>
         public static byte[] Decompress(byte[] data, int offset, int length)
         {
-            byte[] array = null;
+            byte[] buffer = null;
             try
             {
                 MemoryStream memoryStream = new MemoryStream(data, offset, length);
                 GZipStream gzipStream = new GZipStream(memoryStream, CompressionMode.Decompress, true);
-                MemoryStream memoryStream2 = new MemoryStream();
-                array = new byte[4096];
+                MemoryStream output = new MemoryStream();
+                buffer = new byte[4096];
                 while (true)
                 {
-                    int num = gzipStream.Read(array, 0, array.Length);
-                    if (num <= 0)
+                    int count = gzipStream.Read(buffer, 0, buffer.Length);
+                    if (count <= 0)
                     {
                         break;
                     }
-                    memoryStream2.Write(array, 0, num);
+                    output.Write(buffer, 0, count);
                 }
                 gzipStream.Close();
                 memoryStream.Close();
-                memoryStream2.Position = 0L;
-                array = memoryStream2.ToArray();
-                memoryStream2.Close();
+                output.Position = 0L;
+                buffer = output.ToArray();
+                output.Close();
             }
             catch
             {
-                array = null;
+                buffer = null;
             }
-            return array;
+            return buffer;
         }
     }
 }
