@@ -4,7 +4,7 @@ using MessagePack.Resolvers;
 namespace RemotelyOS7.Core.Utils
 {
     /// <summary>
-    ///     魔术包序列化工具
+    ///     MessagePack 序列化工具
     /// </summary>
     public static class SerializerUtils
     {
