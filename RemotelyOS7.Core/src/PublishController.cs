@@ -122,10 +122,10 @@ namespace RemotelyOS7.Core
         public override Task OnStop()
         {
             Logger.Info($"发布通道StopAsync");
-lock (_subscribers)
-{
-    _subscribers.Clear();
-}
+            lock (_subscribers)
+            {
+                _subscribers.Clear();
+            }
             
             _doWorkTokenSource.Cancel();
             return base.OnStop();
