@@ -109,11 +109,9 @@ namespace RemotelyOS7.Core
 
                     if(CanSend())
                         target?.EnqueueAsync(dataPacket);
-                    
-                    await dataPacket.WaitReadToEndAsync(_doWorkTokenSource.Token);
                 }
             }
-            // 未绑定时也读完信息包，读取流才不会错位；已读完时立即返回
+            // 无论是否绑定都读完信息包，读取流才不会错位
             await dataPacket.WaitReadToEndAsync(_doWorkTokenSource.Token);
         }
 
